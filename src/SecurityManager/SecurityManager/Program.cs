@@ -15,8 +15,8 @@ namespace SecurityManager
 
             Console.WriteLine("------------------------------------------------------------------------");
             Console.WriteLine("Usage:");
-            Console.WriteLine(assemblyName + " -enable -ports=\"xxxx,yyyy-zzzz\" -name=\"RuleName\" -description=\"Description\" to create a named rule for port(s)");
-            Console.WriteLine(assemblyName + " -disable -name=\"RuleName\" to delete named rule");
+            Console.WriteLine(assemblyName + " -task=enable -ports=\"xxxx,yyyy-zzzz\" -name=\"RuleName\" -description=\"Description\" to create a named rule for port(s)");
+            Console.WriteLine(assemblyName + " -task=disable -name=\"RuleName\" to delete named rule");
             Console.WriteLine("Error at " + number.ToString());
             Console.WriteLine("You entered the following (parameters in single quotes):");
             commandLine = assemblyName;
