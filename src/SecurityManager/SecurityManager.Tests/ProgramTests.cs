@@ -42,11 +42,11 @@ namespace SecurityManager.Tests
         public void EnableCreatesInboundTcpAllowRuleAndReplacesOneOfTheSameName()
         {
             Assert.Equal(0, RunProgram("-task=enable", "-name=Web", "-ports=80,8000-8080", "-description=Web server").ExitCode);
-            Assert.Equal(0, RunProgram("-task=enable", "-name=Database", "-ports=5432", "-description=PostgreSQL").ExitCode);
-            Assert.Equal([Rule("Web", "Web server", "80,8000-8080"), Rule("Database", "PostgreSQL", "5432")], File.ReadAllLines(RulesFile));
+            Assert.Equal(0, RunProgram("-task=enable", "-description=Domain name server", "-name=DNS", "-ports=53").ExitCode);
+            Assert.Equal([Rule("Web", "Web server", "80,8000-8080"), Rule("DNS", "Domain name server", "53")], File.ReadAllLines(RulesFile));
 
             Assert.Equal(0, RunProgram("-task=enable", "-name=Web", "-ports=443", "-description=Secure web server").ExitCode);
-            Assert.Equal([Rule("Database", "PostgreSQL", "5432"), Rule("Web", "Secure web server", "443")], File.ReadAllLines(RulesFile));
+            Assert.Equal([Rule("DNS", "Domain name server", "53"), Rule("Web", "Secure web server", "443")], File.ReadAllLines(RulesFile));
         }
 
         [Fact]

@@ -35,7 +35,7 @@ namespace SecurityManager
 
             foreach (string arg in arguments)
             {
-                if (arg.Contains(argumentName))
+                if (arg.StartsWith("-" + argumentName + "="))
                 {
                     argumentValue = arg.Substring(arg.IndexOf(argumentName) + argumentName.Length + 1);
                     return true;
